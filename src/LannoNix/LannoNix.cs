@@ -226,7 +226,7 @@ namespace LannoNix {
             
             //Список сообщенией
             string answer = "";
-            using( var webReader = new StreamReader( response.GetResponseStream( ), System.Text.Encoding.Default ) ) {
+            using( var webReader = new StreamReader( response.GetResponseStream( ), System.Text.Encoding.GetEncoding( "windows-1251" ) ) ) {
                 answer = webReader.ReadToEnd( );
             }
             response.Close( );
@@ -264,11 +264,11 @@ namespace LannoNix {
             bool esc = false;
             string part = "";
             for( int i = 0; i < s.Length; i++ ) {
-                if( s[ i ] == '\\' ) esc = true;
-                else if( esc ) {
+                if( esc ) {
                     part += s[ i ];
                     esc = false;
                 }
+                else if( s[ i ] == '\\' ) esc = true;
                 else if( s[ i ] == '\"' ) wordStart = !wordStart;
                 else if( s[ i ] == ',' && !wordStart ) {
                     pars.Add( part );
