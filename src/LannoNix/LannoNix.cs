@@ -99,7 +99,14 @@ namespace LannoNix {
             webRequest.AllowAutoRedirect = true;
             
             //Ответ на запрос
-            HttpWebResponse pingResponse = ( HttpWebResponse ) webRequest.GetResponse( );
+            HttpWebResponse pingResponse;
+            try {
+                pingResponse = ( HttpWebResponse ) webRequest.GetResponse( );
+            }
+            catch( WebException ) {
+                // Сайт недоступен
+                return false;
+            }
             
             //Сохранение кук
             cookies.Add( pingResponse.Cookies );
@@ -119,13 +126,18 @@ namespace LannoNix {
             // Запись логина и пароля в запрос
             string data = "do=login&" + "username=" + FormEncode( name ) + "&password=" + FormEncode( password );
             webRequest.ContentLength = data.Length;
-            StreamWriter requestWriter = new StreamWriter( webRequest.GetRequestStream( ), System.Text.Encoding.GetEncoding( "windows-1251" ) );
-            requestWriter.Write( data );
-            requestWriter.Flush( );
-            requestWriter.Close( );
-            
-            //Ответ на запрос
-            pingResponse = ( HttpWebResponse ) webRequest.GetResponse( );
+            try {
+                StreamWriter requestWriter = new StreamWriter( webRequest.GetRequestStream( ), System.Text.Encoding.GetEncoding( "windows-1251" ) );
+                requestWriter.Write( data );
+                requestWriter.Flush( );
+                requestWriter.Close( );
+                
+                //Ответ на запрос
+                pingResponse = ( HttpWebResponse ) webRequest.GetResponse( );
+            }
+            catch( WebException ) {
+                return false;
+            }
             
             //Проверка авторизации
             int isToken = 0;
@@ -145,6 +157,7 @@ namespace LannoNix {
             }
             else {
                 cookies = new CookieContainer();
+                isLogin = false;
                 return false;
             }
         }
@@ -185,7 +198,15 @@ namespace LannoNix {
             webRequest.AllowAutoRedirect = true;
                         
             //Отправка запроса и получение ответа
-            HttpWebResponse response = ( HttpWebResponse ) webRequest.GetResponse( );
+            HttpWebResponse response;
+            try {
+                response = ( HttpWebResponse ) webRequest.GetResponse( );
+            }
+            catch( WebException ) {
+                // Страница профиля недоступна: аватар по умолчанию
+                info.avatar = nullAvatar;
+                return info;
+            }
                         
             //Чтение страницы профиля
             string answer = "";
@@ -222,7 +243,14 @@ namespace LannoNix {
             webRequest.AllowAutoRedirect = true;
             
             //Отправка запроса и получение ответа
-            HttpWebResponse response = ( HttpWebResponse ) webRequest.GetResponse( );
+            HttpWebResponse response;
+            try {
+                response = ( HttpWebResponse ) webRequest.GetResponse( );
+            }
+            catch( WebException ) {
+                // Сайт недоступен: сообщений нет
+                return "";
+            }
             
             //Список сообщенией
             string answer = "";
@@ -299,11 +327,15 @@ namespace LannoNix {
         
         //Обновить список сообщений
         void Update( object data ) {
+            //Строка со списком сообщений, загружается без блокировки списка
+            int postId = lastPostID;
+            string m = GetMessages( postId );
+            if( m == null || m == "" ) return;
+            
             //Обратиться к обьекту синхронизации
             lock( messageList ) {
-                //Строка со списком сообщений
-                string m = GetMessages( lastPostID );
-                if( m == null || m == "" ) return;
+                //Список уже обновлён другим потоком
+                if( postId != lastPostID ) return;
 
                 //Список сообщений
                 string[] msgList = m.Split( "\n".ToCharArray( ) );
@@ -340,14 +372,19 @@ namespace LannoNix {
             webRequest.ContentType = "application/x-www-form-urlencoded";
             string data_ = "s=&do=doaddnew&visible=1&showreports=1&message=" + FormEncode( data.ToString( ) ) + "&hide=0&js=1";
             webRequest.ContentLength = data_.Length;
-            StreamWriter requestWriter = new StreamWriter( webRequest.GetRequestStream( ), System.Text.Encoding.GetEncoding( "windows-1251" ) );
-            requestWriter.Write( data_ );
-            requestWriter.Flush( );
-            requestWriter.Close( );
-            
-            //Ответ
-            HttpWebResponse response = ( HttpWebResponse ) webRequest.GetResponse( );
-            response.Close( );
+            try {
+                StreamWriter requestWriter = new StreamWriter( webRequest.GetRequestStream( ), System.Text.Encoding.GetEncoding( "windows-1251" ) );
+                requestWriter.Write( data_ );
+                requestWriter.Flush( );
+                requestWriter.Close( );
+                
+                //Ответ
+                HttpWebResponse response = ( HttpWebResponse ) webRequest.GetResponse( );
+                response.Close( );
+            }
+            catch( WebException ) {
+                // Сайт недоступен: сообщение не отправлено
+            }
         }
         
         //Отправить сообщение
