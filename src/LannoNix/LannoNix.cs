@@ -140,16 +140,16 @@ namespace LannoNix {
             }
             
             //Проверка авторизации
-            int isToken = 0;
+            int tokenCount = 0;
             for( int i = 0; i < pingResponse.Cookies.Count; i++ ) {
                 if( pingResponse.Cookies[ i ].Name == "vb3password" || pingResponse.Cookies[ i ].Name == "vb3userid" ) {
-                    isToken++;
+                    tokenCount++;
                 }
             }
             
             pingResponse.Close( );
             
-            if( isToken >= 2 ) {
+            if( tokenCount >= 2 ) {
                 //Сохранение кук
                 cookies.Add( pingResponse.Cookies );
                 isLogin = true;
