@@ -370,11 +370,11 @@ namespace LannoNix {
             
             //Запись сообщения
             webRequest.ContentType = "application/x-www-form-urlencoded";
-            string data_ = "s=&do=doaddnew&visible=1&showreports=1&message=" + FormEncode( data.ToString( ) ) + "&hide=0&js=1";
-            webRequest.ContentLength = data_.Length;
+            string postData = "s=&do=doaddnew&visible=1&showreports=1&message=" + FormEncode( data.ToString( ) ) + "&hide=0&js=1";
+            webRequest.ContentLength = postData.Length;
             try {
                 StreamWriter requestWriter = new StreamWriter( webRequest.GetRequestStream( ), System.Text.Encoding.GetEncoding( "windows-1251" ) );
-                requestWriter.Write( data_ );
+                requestWriter.Write( postData );
                 requestWriter.Flush( );
                 requestWriter.Close( );
                 
@@ -389,8 +389,8 @@ namespace LannoNix {
         
         //Отправить сообщение
         public void SendMessage( string msg ) {
-            Thread update = new Thread( new ParameterizedThreadStart( Send ) );
-            update.Start( msg );
+            Thread send = new Thread( new ParameterizedThreadStart( Send ) );
+            send.Start( msg );
         }
         
         //Обновить список сообщений
