@@ -288,7 +288,7 @@ namespace LannoNix {
             //Удаление лишнего и разделение на параметры
             s = s.Substring( 16, s.Length - 18 );
             List< string > pars = new List< string >( );
-            bool wordStart = false;
+            bool inQuotes = false;
             bool esc = false;
             string part = "";
             for( int i = 0; i < s.Length; i++ ) {
@@ -297,8 +297,8 @@ namespace LannoNix {
                     esc = false;
                 }
                 else if( s[ i ] == '\\' ) esc = true;
-                else if( s[ i ] == '\"' ) wordStart = !wordStart;
-                else if( s[ i ] == ',' && !wordStart ) {
+                else if( s[ i ] == '\"' ) inQuotes = !inQuotes;
+                else if( s[ i ] == ',' && !inQuotes ) {
                     pars.Add( part );
                     part = "";
                 }
