@@ -71,8 +71,8 @@ namespace LorvaVel {
         #line hidden
         
         private bool _contentLoaded;
-        public void AddKeyBinding( System.Windows.UIElement element, Action< object > action, System.Windows.Input.Key key, System.Windows.Input.ModifierKeys modifers ) {
-            element.InputBindings.Add( new System.Windows.Input.KeyBinding( new SimpleCommand( action ), key, modifers ) );
+        public void AddKeyBinding( System.Windows.UIElement element, Action< object > action, System.Windows.Input.Key key, System.Windows.Input.ModifierKeys modifiers ) {
+            element.InputBindings.Add( new System.Windows.Input.KeyBinding( new SimpleCommand( action ), key, modifiers ) );
         }
         
         public class SimpleCommand : System.Windows.Input.ICommand {
